@@ -1,0 +1,31 @@
+using UnityEngine;
+
+namespace Welderix.Util {
+public class MathUtil
+{
+   /// <summary>
+   /// Takes out the component along n. n does not need to be unit length, but a zero n gives NaN.
+   /// </summary>
+   static public Vector3 ProjectToPlane(Vector3 v, Vector3 n)
+   {
+      n = Vector3.Normalize(n);
+      return v - (float)Vector3.Dot(v, n) * n;
+   }
+
+   static public Vector3 RotateToPlane(Vector3 v, Vector3 n)
+   {
+      Vector3 p = MathUtil.ProjectToPlane(v, n);
+      // When v is almost parallel to n the projection collapses. This swaps in a fallback
+      // direction built from n.
+      if (p.magnitude < 0.00001f)
+      {
+         p.x = -n.x;
+         p.y = n.y;
+         p.z = -n.z;
+      }
+      // Keeps the original length. For example, v=(3,4,0) with n=(0,0,1) stays length 5.
+      return Vector3.Normalize(p) * v.magnitude;
+   }
+}
+
+}
