@@ -118,8 +118,10 @@ namespace UnityEngine
 			foreach (Transform child in transform.children.ToArray())
 				child.gameObject.DestroyNow();
 			foreach (Component c in components.ToArray())
-				c.DestroyNow();
+				if (!(c is Transform))
+					c.DestroyNow();
 			destroyed = true;
+			transform.DestroyNow();
 			if (transform.parent != null)
 				transform.parent.children.Remove(transform);
 			Host.objects.Remove(this);

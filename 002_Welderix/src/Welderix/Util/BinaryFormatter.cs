@@ -171,7 +171,7 @@ namespace Welderix.Util
 
 		protected virtual void WriteType( Type type, object graph )
 		{
-			Type graphType = graph.GetType();
+			Type graphType = graph != null ? graph.GetType() : type;
 
 			ISurrogateSelector selector = null;
 			ISerializationSurrogate surrogate = _selector != null ? _selector.GetSurrogate( graphType, _context, out selector ) : null;
@@ -305,7 +305,7 @@ namespace Welderix.Util
 
 		protected virtual void WriteClass( Type type, object graph )
 		{
-			Type graphType = graph.GetType();
+			Type graphType = graph != null ? graph.GetType() : type;
 
 			if( type.IsSerializable )
 			{
