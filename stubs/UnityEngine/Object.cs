@@ -117,9 +117,12 @@ namespace UnityEngine
 				return;
 			foreach (Transform child in transform.children.ToArray())
 				child.gameObject.DestroyNow();
+			// The transform goes with its GameObject: its own DestroyNow would destroy the GameObject again.
 			foreach (Component c in components.ToArray())
-				c.DestroyNow();
+				if (!(c is Transform))
+					c.DestroyNow();
 			destroyed = true;
+			transform.destroyed = true;
 			if (transform.parent != null)
 				transform.parent.children.Remove(transform);
 			Host.objects.Remove(this);
