@@ -1,4 +1,5 @@
-// Stand-in for the engine's value types: Vector2, Vector3, Vector4, Color, Color32, Mathf.
+// Stand-in for the engine's value types: Vector2, Vector3, Vector4, Color, Color32, Mathf,
+// Random.
 using System;
 
 namespace UnityEngine
@@ -112,5 +113,16 @@ namespace UnityEngine
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
 		public static float Clamp01(float f) { return Math.Max(0, Math.Min(1, f)); }
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
+	}
+
+	/// <summary>Random numbers; seeded at random, as the engine does, unless InitState is called.</summary>
+	public static class Random
+	{
+		static System.Random _random = new System.Random();
+
+		public static void InitState(int seed) { _random = new System.Random(seed); }
+		public static float value { get { return (float)_random.NextDouble(); } }
+		/// <summary>An int from min (inclusive) to max (exclusive).</summary>
+		public static int Range(int min, int max) { return _random.Next(min, max); }
 	}
 }
