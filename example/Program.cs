@@ -1,8 +1,10 @@
 using System;
 
 /// <summary>
-/// The host: builds the scene, runs frames and takes commands on standard input, one a line.
-/// `dotnet run --project example library` runs the Welderix library's example instead.
+/// The host: builds the scene, starts the game (the first 2 s: the splash fades in), then takes
+/// commands on standard input, one a line: wait SECONDS, tap NAME, show, popup N, nav STATE,
+/// send KIND JSON, quit. `dotnet run --project example library` runs the Welderix library's
+/// example instead.
 /// </summary>
 public static class Program
 {
@@ -13,19 +15,11 @@ public static class Program
 			LibraryExample.Run();
 			return;
 		}
-		Backend.Start();
+		Scene.Build(Console.Out);
+		Scene.Wait(2f);
 		string line;
 		while ((line = Console.ReadLine()) != null)
-		{
-			string[] words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
-			if (words.Length == 0)
-				continue;
-			if (words[0] == "quit")
+			if (!Scene.Command(line))
 				break;
-			if (words[0] == "send" && words.Length == 3)
-				Backend.Send(words[1], words[2]);
-			else
-				Console.WriteLine("unknown command: " + line);
-		}
 	}
 }

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Text;
+using Welderix.Util;
  
 /// <summary>
 /// Logo screen. It fades in after the atlas is ready and moves on by tap or after 2.25 seconds.
