@@ -9,11 +9,15 @@ using UnityEngine;
 /// </summary>
 public static class Backend
 {
-	/// <summary>Starts the server stand-in, points BASE_URL at it and puts a PlayblazerManager in the
-	/// scene when there is none.</summary>
+	static BackendServer server;
+
+	/// <summary>Starts the server stand-in once, points BASE_URL at it and puts a PlayblazerManager in
+	/// the scene when there is none.</summary>
 	public static void Start()
 	{
-		PlayblazerManager.BASE_URL = BackendServer.Start(PlayblazerManager.APP_ID, PlayblazerManager.SECRET_KEY).Url;
+		if (server == null)
+			server = BackendServer.Start(PlayblazerManager.APP_ID, PlayblazerManager.SECRET_KEY);
+		PlayblazerManager.BASE_URL = server.Url;
 		if (PlayblazerManager.Instance == null)
 			Host.Create<PlayblazerManager>("PlayblazerManager");
 	}
