@@ -34,15 +34,12 @@ public class AchievementManager : MonoBehaviour
     }
 
     /// <summary>
-    /// False when no user is signed in; the achievements screen is the sign-in service's own.
+    /// The achievements screen is the sign-in service's own and its stand-in has none: false,
+    /// whether a user is signed in or not.
     /// </summary>
     public static bool ShowAchievementUI()
     {
-        if (!_authenticated)
-            return false;
-
-        Debug.Log("AchievementManager: showing the achievements screen");
-        return true;
+        return false;
     }
 
     public void AuthenticateUser()
