@@ -132,7 +132,7 @@ public class PanelSpin : RGUIPanel
     {
         // The first tutorial popup starts the spin from its OK button; otherwise the spin starts
         // as soon as loading ends.
-        if (!GameManager.SaveData.TutorialRunning && GameManager.SaveData.TutorialSpinMiniGame)
+        if (!loading && !GameManager.SaveData.TutorialRunning && GameManager.SaveData.TutorialSpinMiniGame)
         {
             UIManager.Instance.RequestPopup(new PopupData("FTUE_SpinMiniGame",
                                                           "FTUE_SpinMiniGameDesc",
@@ -418,8 +418,8 @@ public class PanelSpin : RGUIPanel
     {
         // Play is blocked while the spin tutorial is still pending, and also when the level
         // refuses to change state.
-        if (LevelManager.Instance != null && LevelManager.Instance.AttemptStateChange(LevelManager.LevelState.GAME)
-            && !GameManager.SaveData.TutorialSpinMiniGame)
+        if (LevelManager.Instance != null && !GameManager.SaveData.TutorialSpinMiniGame
+            && LevelManager.Instance.AttemptStateChange(LevelManager.LevelState.GAME))
         {
             // Saves only if coins went down since the last marker.
             if (_coinMarker > GameManager.SaveData.GetCoins())
