@@ -45,6 +45,9 @@ public static class Scene
 		}
 		ui._pnlPauseMenu.BonusIcons = icons;
 
+		// The navbar's async features, an array the scene fills: the inbox.
+		ui._pnlNavbar.HideInFreeMode = new GameObject[] { ui._pnlNavbar.InboxMenu.gameObject };
+
 		// The fixed labels the scene gives some buttons.
 		PanelSettings settings = ui._pnlSettings;
 		settings.OptionEN.text = "English";
