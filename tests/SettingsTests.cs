@@ -50,6 +50,7 @@ public class SettingsTests
 		Assert.Equal("fr_FR", UILoc.Lang);
 		Assert.Equal("fr_FR", PlayerPrefs.GetString("Language"));
 		Assert.Contains("  [LanguageTab \"Langue\"]", Scene.Show());
+		Assert.Contains("  [ArrowCraft \"Fabrique de flèches\"]", Scene.Show());
 		Assert.Equal(UILoc.Localize("ON"), settings.ToggleMusic.text);
 		Assert.Equal(UILoc.Localize("GetFreeCoins"), ui._pnlNavbar.FreeCoins.text);
 		foreach (RGUIButton b in new[] { settings.OptionEN, settings.OptionFR, settings.OptionIT, settings.OptionDE, settings.OptionES })

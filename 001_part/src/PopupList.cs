@@ -51,6 +51,15 @@ public class PopupList : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Relabels the entries in the language loaded now.
+	/// </summary>
+	public void Localize()
+	{
+		foreach (Transform entry in transform)
+			entry.GetComponent<UILabel>().text = UILoc.Localize(entry.name);
+	}
+
+	/// <summary>
 	/// Replaces the entries; each is named after its option's label key.
 	/// </summary>
 	public void Populate(int mask)

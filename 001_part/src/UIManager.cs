@@ -157,6 +157,7 @@ public class UIManager : MonoBehaviour
 		foreach (RGUIPanel panel in panels())
 			if (panel != null)
 				panel.Localize();
+		_pnlNavbar.NavMenu.Localize();
 	}
 
 	public void navRequest(PanelState state, TargetManager.ArrowType arrow)
