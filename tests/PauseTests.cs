@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Welderix.Util;
@@ -18,7 +17,6 @@ public class PauseTests
 	public PauseTests()
 	{
 		Host.Reset();
-		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		UnityEngine.Random.InitState(8);
 		PersistentData.Opponent = null;
