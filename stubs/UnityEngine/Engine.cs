@@ -41,7 +41,6 @@ namespace UnityEngine
 		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) { object v; return values.TryGetValue(key, out v) && v is int ? (int)v : defaultValue; }
 		public static void SetInt(string key, int value) { values[key] = value; }
-		public static bool HasKey(string key) { return values.ContainsKey(key); }
 		public static void DeleteAll() { values.Clear(); }
 		public static void Save() { }
 	}
@@ -84,14 +83,6 @@ namespace UnityEngine
 		public Vector2[] uv = new Vector2[0];
 		public int[] triangles = new int[0];
 		public Vector3[] normals = new Vector3[0];
-
-		public void Clear()
-		{
-			vertices = new Vector3[0];
-			uv = new Vector2[0];
-			triangles = new int[0];
-			normals = new Vector3[0];
-		}
 
 		/// <summary>Each vertex's normal is the normalized sum of its triangles' area-weighted normals.</summary>
 		public void RecalculateNormals()
