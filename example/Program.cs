@@ -2,8 +2,8 @@ using System;
 
 /// <summary>
 /// The host: builds the scene, starts the game (the first 2 s: the splash fades in), then takes
-/// commands on standard input, one a line: wait SECONDS, tap NAME, show, popup N, nav STATE,
-/// send KIND JSON, quit. `dotnet run --project example library` runs the Welderix library's
+/// commands on standard input, one a line: wait SECONDS, tap NAME, show, popup N, back,
+/// nav STATE, send KIND JSON, quit. `dotnet run --project example library` runs the Welderix library's
 /// example instead.
 /// </summary>
 public static class Program

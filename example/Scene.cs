@@ -6,7 +6,7 @@ using Welderix.Util;
 
 /// <summary>
 /// The host's part: builds the scene as the game's scene file would, and carries out the
-/// commands of the example (wait, tap, show, popup, nav, send), printing each navigation and
+/// commands of the example (wait, tap, show, popup, back, nav, send), printing each navigation and
 /// each popup as it happens. The tests build and drive the game through it too.
 /// </summary>
 public static class Scene
@@ -114,6 +114,10 @@ public static class Scene
 					return true;
 				}
 				break;
+			case "back":
+				Host.PressKey(KeyCode.Escape);
+				Wait(Host.Step);
+				return true;
 			case "nav":
 				if (words.Length == 2 && Enum.TryParse(words[1], out state))
 				{

@@ -31,6 +31,7 @@ public class GameUITests
 		Nav(UIManager.PanelState.MAIN_MENU);
 		Assert.True(ui._pnlNavbar.OnScreen);
 		Scene.Tap("Settings");
+		Nav(UIManager.PanelState.SETTINGS);	// the same state again is not one more step back
 		Assert.Equal(UIManager.PanelState.SETTINGS, UIManager.CurrentPanelState);
 		Assert.Equal(UIManager.UIState.FRONTEND, UIManager.State);
 		Assert.True(ui._pnlSettings.OnScreen);
@@ -48,7 +49,7 @@ public class GameUITests
 		Scene.Tap("BackButton");
 		Assert.Equal(UIManager.PanelState.MAIN_MENU, UIManager.CurrentPanelState);
 		Assert.False(ui._pnlSettings.OnScreen);
-		Assert.Contains("nav SETTINGS\nnav FREE_RUN\nnav BACK: SETTINGS\nnav BACK: MAIN_MENU\n", output.ToString().Replace("\r", ""));
+		Assert.Contains("nav SETTINGS\nnav SETTINGS\nnav FREE_RUN\nnav BACK: SETTINGS\nnav BACK: MAIN_MENU\n", output.ToString().Replace("\r", ""));
 	}
 
 	[Fact]
@@ -168,11 +169,11 @@ public class GameUITests
 		{
 			PlayerSaveData.CoinsUpdatedEvent -= counted;
 		}
-		data.TutorialSpinMiniGame = true;
+		data.TutorialSpinMiniGame = false;
 		data.Save(true);
 		PlayerSaveData loaded = PlayerSaveData.Load();
 		Assert.Equal(0, loaded.GetCoins());
-		Assert.True(loaded.TutorialSpinMiniGame);
+		Assert.False(loaded.TutorialSpinMiniGame);
 		Assert.Equal(data.GetArrowCount(TargetManager.ArrowType.Rue), loaded.GetArrowCount(TargetManager.ArrowType.Rue));
 	}
 }

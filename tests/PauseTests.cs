@@ -5,7 +5,7 @@ using Welderix.Util;
 using Xunit;
 
 // Issue 8, the pause screen of a run: the HUD's pause button pauses the level and shows the run's
-// distance, score, district, bonuses and opponent; Resume (or the Android back button) returns to
+// distance, score, district, bonuses and opponent; Resume (or the device's back key) returns to
 // the run and the HUD counts on; Quit leaves a free run for the main menu.
 public class PauseTests
 {
@@ -21,6 +21,8 @@ public class PauseTests
 		UnityEngine.Random.InitState(8);
 		PersistentData.Opponent = null;
 		ScoreManager.Score = 0;
+		// A player past the spin's tutorial.
+		PlayerPrefs.SetInt("TutorialSpinMiniGame", 0);
 	}
 
 	// The game started as the example starts it, then a run from the spin's Play.
@@ -82,7 +84,7 @@ public class PauseTests
 		ScoreManager.Score = 2000;
 
 		if (backButton)
-			ui._pnlPauseMenu.triggerAndroidBackButton();
+			Scene.Command("back");
 		else
 			Scene.Tap("ResumeButton");
 
@@ -93,10 +95,12 @@ public class PauseTests
 		Assert.True(ui._pnlHUD.OnScreen);
 		Assert.False(ui._pnlPauseMenu.OnScreen);
 		Assert.Equal(new[] { "Free_Run_Pause/Resume" }, events);
-		// From the paused 1,000 by 8% of the way a frame, the first step at once.
-		Assert.Equal(1080, ui._pnlHUD.SendScoreTotal());
+		// From the paused 1,000 by 8% of the way a frame, the first step at once; the back key is
+		// read in a frame, which has made the second.
+		int step = backButton ? 80 : 0;
+		Assert.Equal(1080 + step, ui._pnlHUD.SendScoreTotal());
 		Scene.Wait(0.02f);
-		Assert.Equal(1160, ui._pnlHUD.SendScoreTotal());
+		Assert.Equal(1160 + step, ui._pnlHUD.SendScoreTotal());
 		Scene.Wait(1f);
 		Assert.Equal("[ScoreDisplay \"2,000\"]", Scene.Show()[3].Trim());
 

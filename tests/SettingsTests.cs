@@ -155,9 +155,8 @@ public class SettingsTests
 		Assert.Equal("icon_M_playgames", settings.ViewAchievements.iconName);
 		Assert.Equal(UILoc.Localize("ViewAchievementsOn"), settings.ViewAchievements.text);
 		printed = Printed(() => Scene.Command("tap ViewAchievements"));
-		Assert.DoesNotContain("sign-in", printed);
-		Assert.Same(PopupData.SERVER_ERROR, ui.Popup);
-		Assert.Contains("popup " + UILoc.Localize("ServerError"), output.ToString());
+		Assert.Contains("no achievements screen shown", printed);
+		Assert.Null(ui.Popup);
 
 		GPGManager.TestSignOut();
 		Assert.Equal("icon_GooglePlusIcon", settings.ViewAchievements.iconName);

@@ -30,7 +30,9 @@ public class SpinTests
 	void Start(int coins = 1000, bool tutorial = false)
 	{
 		PlayerPrefs.SetInt("Coins", coins);
-		PlayerPrefs.SetInt("TutorialSpinMiniGame", tutorial ? 1 : 0);
+		// A new player has the spin's tutorial to do.
+		if (!tutorial)
+			PlayerPrefs.SetInt("TutorialSpinMiniGame", 0);
 		ui = Scene.Build(output);
 		spin = ui._pnlSpin;
 		handler = new MessageRouter.Handler();
@@ -63,6 +65,8 @@ public class SpinTests
 		Assert.Equal(1f, spin.Bonus3.Label.alpha);
 		Assert.DoesNotContain("[PlayButton", Shown());
 		Assert.True(spin.isSpinning());
+		Scene.Command("back");
+		Assert.Equal(UIManager.PanelState.FREE_RUN, UIManager.CurrentPanelState);
 
 		Scene.Wait(0.8f);
 		string shown = Shown();
@@ -97,7 +101,7 @@ public class SpinTests
 		Assert.Equal("FTUE_SpinMiniGame", ui.Popup.Title);
 		Scene.Wait(4f);
 		Assert.Equal(0f, spin.Bonus1.Label.alpha);
-		spin.triggerAndroidBackButton();
+		Scene.Command("back");
 		Assert.Equal(UIManager.PanelState.FREE_RUN, UIManager.CurrentPanelState);
 
 		Scene.Command("popup 1");
@@ -214,7 +218,7 @@ public class SpinTests
 		Scene.Wait(4f);
 		GameManager.SaveData.SpendCoins(100);
 		if (back)
-			spin.triggerAndroidBackButton();
+			Scene.Command("back");
 		else
 			Scene.Tap("PlayButton");
 		Assert.Equal(UIManager.PanelState.HUD_DEFAULT, UIManager.CurrentPanelState);

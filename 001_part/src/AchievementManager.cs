@@ -34,12 +34,14 @@ public class AchievementManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The achievements screen is the sign-in service's own and its stand-in has none: false,
-    /// whether a user is signed in or not.
+    /// Asks the sign-in service to show its achievements screen; false when nobody is signed in.
     /// </summary>
     public static bool ShowAchievementUI()
     {
-        return false;
+        if (!_authenticated)
+            return false;
+        GPGManager.showAchievements();
+        return true;
     }
 
     public void AuthenticateUser()

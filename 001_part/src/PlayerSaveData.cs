@@ -33,7 +33,7 @@ public class PlayerSaveData
 		data._primrose = PlayerPrefs.GetInt("PrimroseArrows", DEFAULT_PRIMROSE);
 		data._katniss = PlayerPrefs.GetInt("KatnissArrows", DEFAULT_KATNISS);
 		data.TutorialRunning = PlayerPrefs.GetInt("TutorialRunning", 0) == 1;
-		data.TutorialSpinMiniGame = PlayerPrefs.GetInt("TutorialSpinMiniGame", 0) == 1;
+		data.TutorialSpinMiniGame = PlayerPrefs.GetInt("TutorialSpinMiniGame", 1) == 1;
 		return data;
 	}
 

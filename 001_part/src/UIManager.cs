@@ -140,6 +140,20 @@ public class UIManager : MonoBehaviour
 		AtlasInitialized = true;
 	}
 
+	/// <summary>
+	/// The device's back key goes to the panel on screen: the spin's Play once the reels stop,
+	/// the pause menu's resume.
+	/// </summary>
+	void Update()
+	{
+		if (!Input.GetKeyDown(KeyCode.Escape))
+			return;
+		if (CurrentPanelState == PanelState.FREE_RUN && !_pnlSpin.isSpinning())
+			_pnlSpin.triggerAndroidBackButton();
+		else if (CurrentPanelState == PanelState.PAUSE)
+			_pnlPauseMenu.triggerAndroidBackButton();
+	}
+
 	void OnDestroy()
 	{
 		if (MessageRouter.Instance != null)
@@ -180,7 +194,7 @@ public class UIManager : MonoBehaviour
 				return;
 			state = _history.Pop();
 		}
-		else if (_navigated)
+		else if (_navigated && state != CurrentPanelState)
 		{
 			_history.Push(CurrentPanelState);
 		}

@@ -1,7 +1,8 @@
 // Stand-in for the Google Play Games plugin's sign-in service (its GPGManager events and its
-// authenticate call). There is no sign-in service here: every sign-in the game asks for is
-// refused and raises authenticationFailedEvent. Only a test's own call (TestSignIn) raises
-// authenticationSucceededEvent; no game code calls it.
+// authenticate and showAchievements calls). There is no sign-in service here: every sign-in the
+// game asks for is refused and raises authenticationFailedEvent, and no achievements screen
+// shows. Only a test's own call (TestSignIn) raises authenticationSucceededEvent; no game code
+// calls it.
 using System;
 
 public static class GPGManager
@@ -16,6 +17,12 @@ public static class GPGManager
 		Console.WriteLine("GPGManager: no sign-in service here; sign-in refused");
 		if (authenticationFailedEvent != null)
 			authenticationFailedEvent("no sign-in service");
+	}
+
+	/// <summary>The sign-in service's achievements screen: there is none here.</summary>
+	public static void showAchievements()
+	{
+		Console.WriteLine("GPGManager: no sign-in service here; no achievements screen shown");
 	}
 
 	/// <summary>For tests only: a sign-in that succeeds as the given user.</summary>

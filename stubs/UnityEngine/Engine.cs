@@ -1,6 +1,6 @@
-// Stand-in for the engine's services: Time (simulated by Host), PlayerPrefs (in memory),
-// Resources (text files beside the program), Application, Debug, Mesh, MeshFilter, TextAsset,
-// Texture2D, yield instructions and ExecuteInEditMode.
+// Stand-in for the engine's services: Time (simulated by Host), Input (keys pressed by Host),
+// PlayerPrefs (in memory), Resources (text files beside the program), Application, Debug, Mesh,
+// MeshFilter, TextAsset, Texture2D, yield instructions and ExecuteInEditMode.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,6 +28,27 @@ namespace UnityEngine
 			time = deltaTime = realtimeSinceStartup = 0;
 			frameCount = 0;
 			timeScale = 1;
+		}
+	}
+
+	public enum KeyCode
+	{
+		Escape
+	}
+
+	public static class Input
+	{
+		internal static readonly List<KeyCode> pressed = new List<KeyCode>();
+		internal static readonly List<KeyCode> down = new List<KeyCode>();
+
+		/// <summary>True during the frame after the host pressed the key.</summary>
+		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
+
+		internal static void NextFrame()
+		{
+			down.Clear();
+			down.AddRange(pressed);
+			pressed.Clear();
 		}
 	}
 

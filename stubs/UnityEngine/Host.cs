@@ -132,6 +132,7 @@ namespace UnityEngine
 		public static void Frame()
 		{
 			Time.Advance(Step);
+			Input.NextFrame();
 			foreach (MonoBehaviour b in Live())
 				if (!b.started)
 				{
@@ -164,6 +165,12 @@ namespace UnityEngine
 				Frame();
 		}
 
+		/// <summary>A key pressed on the device: Input.GetKeyDown sees it during the next frame.</summary>
+		public static void PressKey(KeyCode key)
+		{
+			Input.pressed.Add(key);
+		}
+
 		/// <summary>What the host sends every behaviour when the app is paused or resumed.</summary>
 		public static void ApplicationPause(bool paused)
 		{
@@ -182,6 +189,8 @@ namespace UnityEngine
 			behaviours.Clear();
 			endOfFrame.Clear();
 			PlayerPrefs.DeleteAll();
+			Input.pressed.Clear();
+			Input.down.Clear();
 			Time.Reset();
 		}
 
