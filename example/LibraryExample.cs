@@ -74,7 +74,8 @@ public static class LibraryExample
 			Console.WriteLine("  step {0}: {1}", i, light.State);
 		}
 
-		// An object through GameFormatter and back.
+		// An object through GameFormatter and back; its type is registered, so it may be read.
+		GameFormatter.Register<Profile>();
 		Profile profile = new Profile
 		{
 			player = "Kat", coins = 1250, scores = new List<int> { 3, 1, 4 },

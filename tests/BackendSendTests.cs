@@ -115,6 +115,20 @@ public class BackendSendTests : IDisposable
 		Assert.Equal(msg == "m" ? "E7" : null, result["code_str"]);
 	}
 
+	// A reader already on the "status" property: an "ok" gives the ok table.
+	[Fact]
+	public void AReaderOnAnOkStatusGivesTheOkTable()
+	{
+		LitJson.JsonReader reader = new LitJson.JsonReader("{\"status\":\"ok\"}");
+		reader.Read();
+		reader.Read();
+
+		Hashtable result = Request(PlayblazerRequest.PB_GET_PROFILE, "{\"mode\":\"guest\",\"userId\":\"u\"}").getStatusErrorResponse(reader);
+
+		Assert.Equal("ok", result["status"]);
+		Assert.Equal(PlayblazerRequestError.PB_NO_ERROR, result["type"]);
+	}
+
 	[Theory]
 	[InlineData(0)]
 	[InlineData(1)]
@@ -136,8 +150,7 @@ public class BackendSendTests : IDisposable
 		Assert.Null(failure);
 	}
 
-	// Job 3: 45 s since EXECUTING, less the paused time; each paused span is subtracted from the
-	// next check only.
+	// Job 3: 45 s since EXECUTING, less the paused time, at every check.
 	[Fact]
 	public void TheSlowResponseCheckLeavesOutThePausedTime()
 	{
@@ -151,6 +164,8 @@ public class BackendSendTests : IDisposable
 		Host.ApplicationPause(false);
 		Host.Run(10);
 		Assert.False(request.isTakingTimeToRespond());
+		Assert.False(request.isTakingTimeToRespond());
+		Host.Run(6);
 		Assert.True(request.isTakingTimeToRespond());
 
 		PB_Request fresh = Request(PlayblazerRequest.PB_GET_PROFILE, "{\"mode\":\"guest\",\"userId\":\"u\"}");

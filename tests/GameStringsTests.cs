@@ -63,7 +63,7 @@ public class GameStringsTests
 	{
 		string dir = Path.Combine(System.AppContext.BaseDirectory, "Resources", "Localization");
 		string file = Path.Combine(dir, "zz_ZZ.txt");
-		File.WriteAllText(file, "//A==comment\nB==b==c\n==d\nE==\nno delimiter\nF==f\n");
+		File.WriteAllText(file, "//A==comment\nB==b==c\n==d\nE==\nno delimiter\nF==f\nG==g\nG==g2\nH==h\n");
 		try
 		{
 			UILoc.Load("zz_ZZ");
@@ -76,6 +76,8 @@ public class GameStringsTests
 		Assert.Equal("b", UILoc.Localize("B"));
 		Assert.Equal("zz_ZZ-E", UILoc.Localize("E"));
 		Assert.Equal("f", UILoc.Localize("F"));
+		Assert.Equal("g2", UILoc.Localize("G"));
+		Assert.Equal("h", UILoc.Localize("H"));
 	}
 
 	[Theory]

@@ -95,6 +95,30 @@ public class WelderixMessageRouterTests
 	}
 
 	[Fact]
+	public void AddHandler_AfterANarrowerFilter_AddsTheWiderSubscription()
+	{
+		object a = new object(), b = new object(), c = new object();
+		MessageRouter.Handler fromA = new MessageRouter.Handler(), all = new MessageRouter.Handler();
+		fromA.AddHandler<Ping>(m => log.Add("aToB"), a, b);
+		fromA.AddHandler<Ping>(m => log.Add("fromA"), a);
+		all.AddHandler<Ping>(m => log.Add("fromB"), b);
+		all.AddHandler<Ping>(m => log.Add("all"));
+		router.SendMessage(new Ping(new Message.Header(a, c)));
+		Assert.Equal("fromA all", string.Join(" ", log));
+	}
+
+	[Fact]
+	public void RemoveAll_InAHandler_LetsTheOtherHandlersRun()
+	{
+		MessageRouter.Handler first = new MessageRouter.Handler();
+		first.AddHandler<Ping>(m => { log.Add("first"); first.RemoveAll(); });
+		handler.AddHandler<Ping>(m => log.Add("second"));
+		router.SendMessage(new Ping(new Message.Header()));
+		router.SendMessage(new Ping(new Message.Header()));
+		Assert.Equal("first second second", string.Join(" ", log));
+	}
+
+	[Fact]
 	public void RemoveAll_StopsDelivery()
 	{
 		handler.AddHandler<Ping>(m => log.Add("ping"));

@@ -108,4 +108,11 @@ public class WelderixUtilTests
 		// Along the normal the projection collapses; the fallback still keeps the length.
 		Assert.Equal(2, MathUtil.RotateToPlane(new Vector3(0, 0, 2), new Vector3(0, 0, 1)).magnitude, 4);
 	}
+
+	[Fact]
+	public void MathUtil_RotateToPlane_AlongAnAxisNormal_FallsBackIntoThePlane()
+	{
+		foreach (Vector3 n in new[] { new Vector3(0, 1, 0), new Vector3(0, 0, 3), new Vector3(-1, 0, 0) })
+			Assert.Equal(0, Vector3.Dot(MathUtil.RotateToPlane(n * 2, n), n), 4);
+	}
 }

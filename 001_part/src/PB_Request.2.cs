@@ -107,6 +107,7 @@ public partial class PB_Request
 	{
 		startTime = Time.realtimeSinceStartup;
 		timeTaken = 0;
+		pauseDelay = 0;
 	}
 	
 	public float GetTimeTaken()
@@ -139,9 +140,6 @@ public partial class PB_Request
 		
 		float threshold = 45.0f;
 		bool condition = (startTime > 0 && (Time.realtimeSinceStartup - pauseDelay - startTime) > threshold);
-		// pauseDelay is consumed by this check, so each paused span is subtracted only from the
-		// next call of this method.
-		pauseDelay = 0;
 		
 		return condition;
 	}
@@ -264,6 +262,7 @@ public partial class PB_Request
 				{
 					result.Add("status", "ok");							
 					result.Add("type", PlayblazerRequestError.PB_NO_ERROR);							
+					response = result;
 				}
 				else if(resStatus.CompareTo("error") == 0)
 				{

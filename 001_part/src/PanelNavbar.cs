@@ -474,7 +474,7 @@ public class PanelNavbar : RGUIPanel
 
     private void OnClickBack(GameObject g)
     {
-        UIManager.PlayAudio(UIManager.Audio.ERROR);
+        UIManager.PlayAudio(UIManager.Audio.MENU);
         MessageRouter.Instance.SendMessage(new UIManager.NavRequest(new Message.Header(), UIManager.PanelState.BACK));
     }
 

@@ -229,7 +229,7 @@ public class PanelSpin : RGUIPanel
             // Clamped to _realCoins so the count never overshoots in either direction.
             _dispCoins = (_realCoins > _dispCoins) ? Mathf.Min(_dispCoins + _coinStep, _realCoins) : Mathf.Max(_dispCoins - _coinStep, _realCoins);
             CoinDisplay.text = string.Format("{0:n0}", _dispCoins);
-			CoinAddLink.x = CoinDisplay.right - 36f;
+            CoinAddLink.x = CoinDisplay.right - 42f;
             yield return 0;
         }
     }

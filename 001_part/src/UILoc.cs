@@ -78,7 +78,7 @@ public static class UILoc
 					// part, which is then skipped.
 					string[] keyValuePairArray = line.Split (new string[]{ VALUE_DELIMITER }, StringSplitOptions.RemoveEmptyEntries);
 					if (keyValuePairArray.Length > 1 && keyValuePairArray [0].Length > 0 && keyValuePairArray [1].Length > 0)
-						stringDictionary.Add (keyValuePairArray [0], keyValuePairArray [1]);
+						stringDictionary [keyValuePairArray [0]] = keyValuePairArray [1];
 				}
 				
 				lines ++;

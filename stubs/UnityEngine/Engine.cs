@@ -100,10 +100,34 @@ namespace UnityEngine
 
 	public class Mesh : Object
 	{
-		public Vector3[] vertices = new Vector3[0];
+		Vector3[] _vertices = new Vector3[0];
 		public Vector2[] uv = new Vector2[0];
 		public int[] triangles = new int[0];
 		public Vector3[] normals = new Vector3[0];
+
+		/// <summary>As in the engine, an array with fewer vertices than the triangles reference is refused with an error, and the old vertices stay.</summary>
+		public Vector3[] vertices
+		{
+			get { return _vertices; }
+			set
+			{
+				foreach (int i in triangles)
+					if (i >= value.Length)
+					{
+						Debug.Log("Mesh.vertices is too small. The supplied vertex array has less vertices than are referenced by the triangles array.");
+						return;
+					}
+				_vertices = value;
+			}
+		}
+
+		public void Clear()
+		{
+			_vertices = new Vector3[0];
+			uv = new Vector2[0];
+			triangles = new int[0];
+			normals = new Vector3[0];
+		}
 
 		/// <summary>Each vertex's normal is the normalized sum of its triangles' area-weighted normals.</summary>
 		public void RecalculateNormals()

@@ -95,10 +95,9 @@ namespace PrimitiveEngine {
 					ringVector.Add(index++);
 					vertices.Add(vertice);	
 					
-					// Every face computes UVs from WidthSegments and DepthSegments whatever axes
-					// it spans, so this face's V runs past 1 when HeightSegments exceeds
-					// WidthSegments.
-					Vector2 uv = new Vector2((float)xx/(float)WidthSegments, (float)zz/(float)DepthSegments);
+					// Each face divides by the counts of the two axes it spans, so its UVs run from
+					// 0 to 1 both ways.
+					Vector2 uv = new Vector2((float)xx/(float)HeightSegments, (float)zz/(float)DepthSegments);
 					uvs.Add(uv);	
 				}
 				ringList.Add(ringVector);
@@ -139,7 +138,7 @@ namespace PrimitiveEngine {
 					ringVector.Add(index++);
 					vertices.Add(vertice);		
 					
-					Vector2 uv = new Vector2((float)xx/(float)WidthSegments, (float)zz/(float)DepthSegments);
+					Vector2 uv = new Vector2((float)xx/(float)HeightSegments, (float)zz/(float)WidthSegments);
 					uvs.Add(uv);	
 				}
 				ringList.Add(ringVector);
@@ -178,7 +177,7 @@ namespace PrimitiveEngine {
 					ringVector.Add(index++);
 					vertices.Add(vertice);		
 					
-					Vector2 uv = new Vector2((float)xx/(float)WidthSegments, (float)zz/(float)DepthSegments);
+					Vector2 uv = new Vector2((float)xx/(float)HeightSegments, (float)zz/(float)DepthSegments);
 					uvs.Add(uv);	
 				}
 				ringList.Add(ringVector);
@@ -217,7 +216,7 @@ namespace PrimitiveEngine {
 					ringVector.Add(index++);
 					vertices.Add(vertice);		
 					
-					Vector2 uv = new Vector2((float)xx/(float)WidthSegments, (float)zz/(float)DepthSegments);
+					Vector2 uv = new Vector2((float)xx/(float)HeightSegments, (float)zz/(float)WidthSegments);
 					uvs.Add(uv);	
 				}
 				ringList.Add(ringVector);
@@ -280,6 +279,8 @@ namespace PrimitiveEngine {
 				}
 			}
 			
+			// Cleared first, or a smaller vertex array is refused while the old triangles still point past it.
+			cubeMesh.Clear();
 			cubeMesh.vertices = vertices.ToArray();
 			cubeMesh.uv = uvs.ToArray();
 			cubeMesh.triangles = triangles.ToArray();

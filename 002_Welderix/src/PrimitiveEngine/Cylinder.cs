@@ -73,7 +73,7 @@ namespace PrimitiveEngine {
 			for (int ii = 0; ii < HeightSegments+1; ++ii) {
 				ringList = new List<int>();
 				// height ring
-			  	for (int jj = 0; jj < RingSegments; ++jj) {
+			  	for (int jj = 0; jj < RingSegments+1; ++jj) {
 					Vector3 vertice = Vector3.zero;
 					vertice.x =     Mathf.Cos(jj * ringStep);
 					vertice.y =  1.0f - ii * heightStep;
@@ -82,8 +82,8 @@ namespace PrimitiveEngine {
 					ringList.Add(index++);
 					vertices.Add(vertice);		
 					
-					// There is no seam column, so the last quad wraps from U = (n-1)/n back to U =
-					// 0.
+					// The last column repeats the first at U = 1, so the side closes on a seam
+					// instead of wrapping back to U = 0.
 					Vector2 uv = new Vector2((float)jj/RingSegments, (float)ii/HeightSegments);
 					uvs.Add(uv);
 				}
@@ -93,7 +93,7 @@ namespace PrimitiveEngine {
 				List<int> front = heightList[ii];
 				List<int> back = heightList[ii+1];
 					
-				for (int jj = 0; jj < front.Count; ++jj) {
+				for (int jj = 0; jj < front.Count-1; ++jj) {
 					int j = ((jj+1)%front.Count);
 					
 					int a = front[jj];
@@ -145,6 +145,8 @@ namespace PrimitiveEngine {
 					triangles.Add(c);
 				}
 			}
+			// Cleared first, or a smaller vertex array is refused while the old triangles still point past it.
+			cylinderMesh.Clear();
 			cylinderMesh.vertices = vertices.ToArray();
 			cylinderMesh.uv = uvs.ToArray();
 			cylinderMesh.triangles = triangles.ToArray();

@@ -13,11 +13,14 @@ namespace PrimitiveEngine {
 		private float curLength = 1.0f;
 		private int curWidthSeg = 1;
 		private int curLengthSeg = 1;
+		private Mesh planeMesh;
 		
 		public void Generate() {
-			// Builds a new mesh each time and assigns it, unlike Cube and Cylinder, which
-			// overwrite the shared mesh.
-			Mesh planeMesh = new Mesh();
+			// Builds its own mesh once, then clears and reuses it on each rebuild, unlike Cube and
+			// Cylinder, which overwrite the shared mesh.
+			if (planeMesh == null)
+				planeMesh = new Mesh();
+			planeMesh.Clear();
 			GetComponent<MeshFilter>().sharedMesh = planeMesh;
 			
 			List<Vector3> vertices = new List<Vector3>();

@@ -9,6 +9,7 @@ namespace PrimitiveEngine {
 		
 		private int curLat = 6;
 		private int curLong = 12;
+		private Mesh sphereMesh;
 		
 		public void Generate() {
 			// The latitude angle runs from 0 at the top pole to PI at the bottom, so 6 segments
@@ -16,8 +17,10 @@ namespace PrimitiveEngine {
 			float latitudeStep = Mathf.PI/LatitudeSegments;
 			float longitudeStep = 2.0f * Mathf.PI / LongitudeSegments;
 			
-			// A new mesh is created and assigned on every rebuild.
-			Mesh sphereMesh = new Mesh();
+			// A mesh is created on the first rebuild, then cleared and reused on the later ones.
+			if (sphereMesh == null)
+				sphereMesh = new Mesh();
+			sphereMesh.Clear();
 			GetComponent<MeshFilter>().sharedMesh = sphereMesh;
 			
 			List<Vector3> vertices = new List<Vector3>();
@@ -36,7 +39,7 @@ namespace PrimitiveEngine {
 			
 			longitudeList = new List<int>();
 			// top ring
-		  	for (int ii = 0; ii < LongitudeSegments; ++ii) {
+		  	for (int ii = 0; ii < LongitudeSegments+1; ++ii) {
 				Vector3 vertice = Vector3.zero;
 				vertice.x =     Mathf.Sin(latitudeStep) * Mathf.Cos(ii * longitudeStep);
 				vertice.y =  Mathf.Cos(latitudeStep);
@@ -46,7 +49,7 @@ namespace PrimitiveEngine {
 				vertices.Add(vertice);
 				
 				// U comes from a sine of a quarter of the longitude angle, not from a linear
-				// fraction.
+				// fraction. The last column repeats the first at U = 1, closing the ring on a seam.
 				Vector2 uv = new Vector2(Mathf.Sin(ii * longitudeStep/4), (1 - vertice.y)/2);
 				uvs.Add(uv);
 			}
@@ -54,7 +57,7 @@ namespace PrimitiveEngine {
 			latitudeList.Add(longitudeList);
 			
 			foreach(List<int> front in new List<List<int>>() { longitudeList }) {
-				for (int ii = 0; ii < front.Count; ++ii) {
+				for (int ii = 0; ii < front.Count-1; ++ii) {
 					int i = (ii+1)%front.Count;
 					
 					int a = 0;
@@ -70,7 +73,7 @@ namespace PrimitiveEngine {
 			for (int ii = 2; ii < LatitudeSegments; ++ii) {
 				longitudeList = new List<int>();
 				// latitude rings
-			  	for (int jj = 0; jj < LongitudeSegments; ++jj) {
+			  	for (int jj = 0; jj < LongitudeSegments+1; ++jj) {
 					Vector3 vertice = Vector3.zero;
 					vertice.x =     Mathf.Sin(ii*latitudeStep) * Mathf.Cos(jj * longitudeStep);
 					vertice.y =  Mathf.Cos(ii*latitudeStep);
@@ -88,7 +91,7 @@ namespace PrimitiveEngine {
 				List<int> front = latitudeList[ii];
 				List<int> back = latitudeList[ii+1];
 					
-				for (int jj = 0; jj < front.Count; ++jj) {					
+				for (int jj = 0; jj < front.Count-1; ++jj) {					
 					int j = ((jj+1)%front.Count);
 					
 					int a = front[jj];
@@ -112,7 +115,7 @@ namespace PrimitiveEngine {
 			++index;
 			
 			foreach(List<int> front in new List<List<int>>() { latitudeList[latitudeList.Count-1] }) {
-				for (int ii = 0; ii < front.Count; ++ii) {
+				for (int ii = 0; ii < front.Count-1; ++ii) {
 					int i = ((ii+1)%front.Count);
 					
 					int a = index-1;

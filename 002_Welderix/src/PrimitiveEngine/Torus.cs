@@ -12,7 +12,9 @@ namespace PrimitiveEngine {
 		public int NumSegments = 30;
 		public int NumRings = 12;
 		
-		private int curSegCount = 30;
+		// Starts at 0, which no accepted count equals, so the first Update builds the torus
+		// even with the default values.
+		private int curSegCount = 0;
 		private int curRingCount = 12;
 		private float curTubeRadius = 0.1f;
 		private float curRadius = 0.9f;
@@ -36,9 +38,9 @@ namespace PrimitiveEngine {
 			
 			int index = 0;
 			
-		  	for (int ii = 0; ii < segments; ++ii) {
+		  	for (int ii = 0; ii < segments+1; ++ii) {
 				ringList = new List<int>();
-		  		for (int jj = 0; jj < rings; ++jj) {
+		  		for (int jj = 0; jj < rings+1; ++jj) {
 					Vector3 vertice = Vector3.zero;
 					// Radius is the distance from the centre to the middle of the tube, and the
 					// ring angle moves around the tube cross-section.
@@ -55,15 +57,15 @@ namespace PrimitiveEngine {
 				segmentList.Add(ringList);
 			}
 			
-			// Both directions wrap with a modulo, so the surface closes with no seam vertices:
-			// segments × rings vertices in total, for example 30 × 12 = 360.
-			for (int ii = 0; ii < segmentList.Count; ++ii) {
+			// The last segment and ring repeat the first ones at U or V = 1, so the surface closes on
+			// seam vertices: (segments+1) × (rings+1) in total, for example 31 × 13 = 403.
+			for (int ii = 0; ii < segmentList.Count-1; ++ii) {
 				int i = (ii+1)%segmentList.Count;
 				
 				List<int> front = segmentList[ii];
 				List<int> back = segmentList[i];
 					
-				for (int jj = 0; jj < front.Count; ++jj) {
+				for (int jj = 0; jj < front.Count-1; ++jj) {
 					int j = (jj+1)%front.Count;
 					
 					int a = front[jj];
@@ -81,6 +83,8 @@ namespace PrimitiveEngine {
 				}
 			}
 
+			// Cleared first, or a smaller vertex array is refused while the old triangles still point past it.
+			torusMesh.Clear();
 			torusMesh.vertices = vertices.ToArray();
 			torusMesh.uv = uvs.ToArray();
 			torusMesh.triangles = triangles.ToArray();

@@ -70,8 +70,10 @@ namespace Welderix.Util
 			{
 				throw new ArgumentException("Cannot read from stream", "stream");
 			}
+
+			_fixupList.Clear();
 			
-			if(_stream.Length == 0)
+			if(_stream.CanSeek && _stream.Length == 0)
 			{
 				throw new SerializationException("Stream has no data");
 			}
@@ -128,7 +130,13 @@ namespace Welderix.Util
 				}
 			}
 
-			return Type.GetType( attributedName );
+			//A name that no binder binds resolves only to a type that GameFormatter knows
+			Type type = Type.GetType( attributedName );
+			if( type != null && !GameFormatter.IsKnownType( type ) )
+			{
+				throw new SerializationException("Type " + attributedName + " is not allowed");
+			}
+			return type;
 		}
 
 		private static int IndexOfAssemblySeparator( string name )
@@ -171,10 +179,9 @@ namespace Welderix.Util
 
 		protected virtual void WriteType( Type type, object graph )
 		{
-			Type graphType = graph != null ? graph.GetType() : type;
-
+			//The reader only knows the declared type, so the surrogate is chosen by it
 			ISurrogateSelector selector = null;
-			ISerializationSurrogate surrogate = _selector != null ? _selector.GetSurrogate( graphType, _context, out selector ) : null;
+			ISerializationSurrogate surrogate = _selector != null ? _selector.GetSurrogate( type, _context, out selector ) : null;
 
 			if( type.IsSerializable && surrogate == null )
 			{
@@ -215,7 +222,7 @@ namespace Welderix.Util
 
 		protected virtual void WriteSurrogateType( Type type, object graph )
 		{
-			Type graphType = graph.GetType();
+			Type graphType = graph != null ? graph.GetType() : type;
 
 			ISurrogateSelector selector = null;
 			ISerializationSurrogate surrogate = _selector != null ? _selector.GetSurrogate( graphType, _context, out selector ) : null;
@@ -352,7 +359,7 @@ namespace Welderix.Util
 					}
 					else
 					{
-						FieldInfo[] finfos = type.GetFields( BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public );
+						FieldInfo[] finfos = graphType.GetFields( BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public );
 	
 						for( int i = 0 ; i < finfos.Length ; ++i )
 						{
@@ -424,9 +431,17 @@ namespace Welderix.Util
 							WriteType( classArgs[1], dictEnumerator.Value );
 						}
 					}
+					else if( type.GetGenericTypeDefinition() == typeof( Nullable<> ) )
+					{
+						WriteType( classArgs[0], graph );
+					}
+					else if( type.IsValueType )
+					{
+						WriteStruct( type, graph );
+					}
 					else
 					{
-						Debug.Log( "Need to add type: " + type );
+						WriteClass( type, graph );
 					}
 				}
 			}
@@ -559,7 +574,14 @@ namespace Welderix.Util
 
 		protected void WriteString( string str )
 		{
-			byte[] strBytes = System.Text.Encoding.ASCII.GetBytes( str );
+			//A null string is written as the length uint.MaxValue
+			if( str == null )
+			{
+				WriteUInt32( uint.MaxValue );
+				return;
+			}
+
+			byte[] strBytes = System.Text.Encoding.UTF8.GetBytes( str );
 			
 			WriteUInt32( (uint) strBytes.Length );
 			
@@ -969,9 +991,17 @@ namespace Welderix.Util
 							type.InvokeMember( "Add", BindingFlags.InvokeMethod | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public, null, graph, new object[2] { key, val } );
 						}
 					}
+					else if( type.GetGenericTypeDefinition() == typeof( Nullable<> ) )
+					{
+						graph = ReadType( classArgs[0] );
+					}
+					else if( type.IsValueType )
+					{
+						graph = ReadStruct( type );
+					}
 					else
 					{
-						Debug.Log( "Need to add type: " + type );
+						graph = ReadClass( type );
 					}
 				}
 			}
@@ -1091,12 +1121,16 @@ namespace Welderix.Util
 		protected string ReadString()
 		{
 			uint size = ReadUInt32();
+			if( size == uint.MaxValue )
+			{
+				return null;
+			}
 
 			byte[] strBytes = new byte[ (long) size ];
 
 			_stream.Read( strBytes, 0, strBytes.Length );
 
-			return System.Text.Encoding.ASCII.GetString( strBytes );
+			return System.Text.Encoding.UTF8.GetString( strBytes );
 		}
 
 		protected uint ReadUInt32()

@@ -23,15 +23,15 @@ public class CommandLineHelper{
 
             /* Flag followed by a value...  -arg foo */
             if (CommandLine[i][0] == '-' && CommandLine[i + 1][0] != '-')
-                Arguments.Add(CommandLine[i], CommandLine[i + 1]);
+                Arguments[CommandLine[i]] = CommandLine[i + 1];
             /* Flag on its own...  -arg */
             else if (CommandLine[i][0] == '-')
-                Arguments.Add(CommandLine[i], "true");
+                Arguments[CommandLine[i]] = "true";
         }
 
         /* Last argument might be a flag on its own. */
         if (CommandLine[CommandLine.Length - 1][0] == '-')
-            Arguments.Add(CommandLine[CommandLine.Length - 1], "true");
+            Arguments[CommandLine[CommandLine.Length - 1]] = "true";
     }
 
     /* Return string value for arg, or init. */

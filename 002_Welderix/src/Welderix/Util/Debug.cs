@@ -42,7 +42,7 @@ namespace Welderix.Util {
         public static void Log( object message, Channel channel ) {
             // Prints when any bit of channel is enabled. All is -1, so it matches any enabled
             // channel.
-            if ( ( ( ActiveChannels & (int)channel ) > 0 ) ) {
+            if ( ( ( ActiveChannels & (int)channel ) != 0 ) ) {
                 UnityEngine.Debug.Log( "(" + Time.realtimeSinceStartup + ") " + message );
             }
         }
@@ -52,7 +52,7 @@ namespace Welderix.Util {
         }
 
         public static void Log( object message, Object context, Channel channel ) {
-            if ( ( ( ActiveChannels & (int)channel ) > 0 ) ) {
+            if ( ( ( ActiveChannels & (int)channel ) != 0 ) ) {
                 UnityEngine.Debug.Log( "(" + Time.realtimeSinceStartup + ") " + message, context );
             }
         }

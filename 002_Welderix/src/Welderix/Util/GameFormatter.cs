@@ -226,7 +226,7 @@ namespace Welderix.Util
                         WriteUInt16(id);
                     }
                 }
-                else
+                else if (enumerator.Value != null)
                 {
                     WriteBuiltInType(tcode, enumerator.Value);
                 } 
@@ -302,7 +302,7 @@ namespace Welderix.Util
                     {
                         if (elementType.IsValueType || elementType.IsSealed)
                         {
-                            ushort id = Schedule(element);
+                            ushort id = element == null ? (ushort)0 : Schedule(element);
                             WriteUInt16(id);
                         }
                         else
@@ -351,7 +351,8 @@ namespace Welderix.Util
                     pos[i] = arr.GetLowerBound(i);
                 }
 
-                bool doLoop = false;
+                //an array with an empty dimension has no elements
+                bool doLoop = arr.Length == 0;
                 while (doLoop == false)
                 {
                     object element = arr.GetValue(pos);
@@ -359,7 +360,7 @@ namespace Welderix.Util
                     {
                         if (elementType.IsValueType || elementType.IsSealed)
                         {
-                            ushort id = Schedule(element);
+                            ushort id = element == null ? (ushort)0 : Schedule(element);
                             WriteUInt16(id);
                         }
                         else
@@ -521,7 +522,7 @@ namespace Welderix.Util
             {
                 str = "";
             }
-            Byte[] data = Encoding.ASCII.GetBytes(str);
+            Byte[] data = Encoding.UTF8.GetBytes(str);
             WriteUInt32((uint)data.Length);
             _stream.Write(data, 0, data.Length);
         }
@@ -819,7 +820,10 @@ namespace Welderix.Util
                         if (elementType.IsValueType || elementType.IsSealed)
                         {
                             ushort refID = ReadUInt16();
-                            _objectManager.RecordArrayElementFixup(id, i, refID);
+                            if (refID != 0)
+                            {
+                                _objectManager.RecordArrayElementFixup(id, i, refID);
+                            }
                         }
                         else
                         {
@@ -865,7 +869,7 @@ namespace Welderix.Util
                     pos[i] = arr.GetLowerBound(i);
                 }
 
-                bool looping = false;
+                bool looping = arr.Length == 0;
                 while (looping == false)
                 {
                     if (tcode == (byte)TypeCode.Object)
@@ -873,7 +877,10 @@ namespace Welderix.Util
                         if (elementType.IsValueType || elementType.IsSealed)
                         {
                             ushort refID = ReadUInt16();
-                            _objectManager.RecordArrayElementFixup(id, pos, refID);
+                            if (refID != 0)
+                            {
+                                _objectManager.RecordArrayElementFixup(id, pos, refID);
+                            }
                         }
                         else
                         {
@@ -1000,7 +1007,12 @@ namespace Welderix.Util
                 }
                 if (type == null)
                 {
+                    //a name that no binder binds resolves only to a known type
                     type = Type.GetType(typeString);
+                    if (type != null && IsKnownType(type) == false)
+                    {
+                        throw (new SerializationException("Type " + typeString + " is not allowed"));
+                    }
                 }
                 if (type == null)
                 {
@@ -1111,7 +1123,7 @@ namespace Welderix.Util
             UInt32 length = ReadUInt32();
             Byte[] data = new Byte[length];
             _stream.Read(data, 0, data.Length);
-            return (Encoding.ASCII.GetString(data));
+            return (Encoding.UTF8.GetString(data));
         }
 
         /// <summary>
@@ -1276,6 +1288,36 @@ namespace Welderix.Util
             {
                 _typeMap.Add(t, (ushort)(_typeMap.Count + 1));
             }
+        }
+
+        /// <summary>
+        /// Whether a type named on the File System may be read when no binder binds it:
+        /// a registered type, a built-in one, or an array or generic collection of those
+        /// </summary>
+        /// <param name="type">Type named on the File System</param>
+        /// <returns>True when the type is allowed</returns>
+        internal static bool IsKnownType(Type type)
+        {
+            if (_typeMap.ContainsKey(type) || type == typeof(object) || Type.GetTypeCode(type) != TypeCode.Object)
+            {
+                return (true);
+            }
+            if (type.IsArray)
+            {
+                return (IsKnownType(type.GetElementType()));
+            }
+            if (type.Namespace != "System.Collections.Generic")
+            {
+                return (false);
+            }
+            foreach (Type arg in type.GetGenericArguments())
+            {
+                if (IsKnownType(arg) == false)
+                {
+                    return (false);
+                }
+            }
+            return (true);
         }
 
         protected ushort GetTypeID(Type type)

@@ -16,12 +16,10 @@ public class MathUtil
    {
       Vector3 p = MathUtil.ProjectToPlane(v, n);
       // When v is almost parallel to n the projection collapses. This swaps in a fallback
-      // direction built from n.
+      // direction in the plane: n crossed with the x or the y axis, whichever n runs less along.
       if (p.magnitude < 0.00001f)
       {
-         p.x = -n.x;
-         p.y = n.y;
-         p.z = -n.z;
+         p = Vector3.Cross(n, Mathf.Abs(n.x) < Mathf.Abs(n.y) ? new Vector3(1, 0, 0) : new Vector3(0, 1, 0));
       }
       // Keeps the original length. For example, v=(3,4,0) with n=(0,0,1) stays length 5.
       return Vector3.Normalize(p) * v.magnitude;

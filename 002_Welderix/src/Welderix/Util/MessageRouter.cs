@@ -161,9 +161,9 @@ namespace Welderix.Util {
         bool RouteMessageWithList(Message m, List<Subscription> list) {
             bool hasReceiver = false;
             if ( list != null ) {
-                // Handlers run synchronously. Subscribing or unsubscribing during this loop
-                // changes the list being enumerated and throws.
-                foreach ( Subscription sub in list ) {
+                // Handlers run synchronously. The loop runs over a copy, so a handler may subscribe
+                // or unsubscribe during it; the change holds from the next message.
+                foreach ( Subscription sub in list.ToArray() ) {
                     if ( SubscriptionIncludesMessage( sub, m ) ) {
                         sub.handler(m);
                         if ( !sub.hiddenReceiver ) {
@@ -220,7 +220,7 @@ namespace Welderix.Util {
 					// AddHandler only replaces the callback.
 					for (int i = 0; i < Subscriptions.Count && !foundExisting; i++) {
 						// Sender and receiver should match header but may be used to filter message
-						if ( Subscriptions[i].type == typeof( T ) ) {
+						if ( Subscriptions[i].type == typeof( T ) && Subscriptions[i].sender == null && Subscriptions[i].receiver == null ) {
 							foundExisting = true;
 						}
 					}
@@ -251,7 +251,7 @@ namespace Welderix.Util {
 					bool foundExisting = false;
 					for (int i = 0; i < Subscriptions.Count && !foundExisting; i++) {
 						// Sender and receiver should match header but may be used to filter message
-						if ( Subscriptions[i].type == typeof( T ) && Subscriptions[i].sender == sender) {
+						if ( Subscriptions[i].type == typeof( T ) && Subscriptions[i].sender == sender && Subscriptions[i].receiver == null) {
 							foundExisting = true;
 						}
 					}
