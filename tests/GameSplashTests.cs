@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Issue 4, the splash: the start as the example does it, the fade, the timeout, the tap and the
+// The splash: the start as the example does it, the fade, the timeout, the tap and the
 // cached login.
 public class GameSplashTests
 {

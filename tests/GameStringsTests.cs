@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Issue 4, the strings: each string file holds every key the code asks for; the lookup's rules.
+// The strings: each string file holds every key the code asks for; the lookup's rules.
 public class GameStringsTests
 {
 	static readonly string[] Keys = { "COPYRIGHT", "GetFreeCoins", "GamePaused", "Resume", "MainMenu", "ON", "OFF",

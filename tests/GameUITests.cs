@@ -4,7 +4,7 @@ using UnityEngine;
 using Welderix.Util;
 using Xunit;
 
-// Issue 4, navigation and popups: NavRequests move the UI between states and back, relabelling,
+// Navigation and popups: NavRequests move the UI between states and back, relabelling,
 // the server wait, loading a run; popups by priority with their buttons' actions; the save data
 // the counters and the spin's price rest on.
 public class GameUITests

@@ -5,7 +5,7 @@ using UnityEngine;
 using Welderix.Util;
 using Xunit;
 
-// Issue 5, the navbar: its counters, the coin tally, the menu, the back button, the store and
+// The navbar: its counters, the coin tally, the menu, the back button, the store and
 // craft links, free coins, the async controls hidden at start.
 public class NavbarTests
 {

@@ -4,7 +4,7 @@ using UnityEngine;
 using Welderix.Util;
 using Xunit;
 
-// Issue 8, the pause screen of a run: the HUD's pause button pauses the level and shows the run's
+// The pause screen of a run: the HUD's pause button pauses the level and shows the run's
 // distance, score, district, bonuses and opponent; Resume (or the device's back key) returns to
 // the run and the HUD counts on; Quit leaves a free run for the main menu.
 public class PauseTests

@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Issue 6, the settings screen: language, music and SFX toggles, achievements sign-in, social
+// The settings screen: language, music and SFX toggles, achievements sign-in, social
 // links, version and layout; then the rules they rest on.
 public class SettingsTests
 {

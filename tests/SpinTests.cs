@@ -5,7 +5,7 @@ using UnityEngine;
 using Welderix.Util;
 using Xunit;
 
-// Issue 7, the spin before a run: the automatic spin and its reveal, the spin tutorial, the paid
+// The spin before a run: the automatic spin and its reveal, the spin tutorial, the paid
 // re-spin, the coin counter, Play and the back button, the AD button.
 public class SpinTests
 {

@@ -315,8 +315,7 @@ public class PanelSettings : RGUIPanel
 
     private void UpdateLanguageOptions()
     {
-        int num = LanguageOptions.Length;
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < LanguageOptions.Length; i++)
         {
             RGUIButton langButton = LanguageOptions[i];
             // The current language button is pressed and disabled so it cannot be picked again;
