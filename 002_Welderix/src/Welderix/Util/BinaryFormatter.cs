@@ -100,9 +100,7 @@ namespace Welderix.Util
 				{
 					MethodInfo mi = interfaceType.GetMethod( "OnDeserialization" );
 					
-					object[] p = new object[1];
-					
-					mi.Invoke( deserializedObject, p );
+					mi.Invoke( deserializedObject, new object[1] );
 				}
 			}
 		}
@@ -173,8 +171,7 @@ namespace Welderix.Util
 			byte[] buffer = new byte[size];
 			_stream.Read( buffer, 0, size ); 
 			
-			Guid value = new Guid( buffer );
-			return value;
+			return new Guid( buffer );
 		}
 
 		protected virtual void WriteType( Type type, object graph )
@@ -656,10 +653,8 @@ namespace Welderix.Util
 
 		protected virtual object ReadType( Type type )
 		{
-			Type graphType = type;
-			
 			ISurrogateSelector selector = null;
-			ISerializationSurrogate surrogate = _selector != null ? _selector.GetSurrogate( graphType, _context, out selector ) : null;
+			ISerializationSurrogate surrogate = _selector != null ? _selector.GetSurrogate( type, _context, out selector ) : null;
 			
 			if( type.IsSerializable && surrogate == null )
 			{
