@@ -82,7 +82,7 @@ namespace Welderix.Util
 
             WriteUInt16(_count);
 
-            ushort index = Schedule(graph);
+            Schedule(graph);
             //get objects to serializable from the work queue
             while (_workQueue.Count > 0)
             {
@@ -216,7 +216,7 @@ namespace Welderix.Util
                 //write the name of the member
                 WriteString(enumerator.Name);
                 byte tcode = GetTypeCode(enumerator.ObjectType);
-                WriteByte(enumerator.Value == null ? (byte)0 : tcode);
+                WriteByte(enumerator.Value == null ? (byte)TypeCode.Empty : tcode);
 
                 if (tcode == (byte)TypeCode.Object)
                 {
@@ -272,7 +272,7 @@ namespace Welderix.Util
                 }
                 else
                 {
-                    WriteByte(0);
+                    WriteByte((byte)TypeCode.Empty);
                 }
             }
             #endregion
@@ -309,7 +309,7 @@ namespace Welderix.Util
                         {
                             if (element == null)
                             {
-                                WriteByte((byte)0);
+                                WriteByte((byte)TypeCode.Empty);
                             }
                             else
                             {
@@ -352,8 +352,8 @@ namespace Welderix.Util
                 }
 
                 //an array with an empty dimension has no elements
-                bool doLoop = arr.Length == 0;
-                while (doLoop == false)
+                bool done = arr.Length == 0;
+                while (done == false)
                 {
                     object element = arr.GetValue(pos);
                     if (tcode == (byte)TypeCode.Object)
@@ -367,7 +367,7 @@ namespace Welderix.Util
                         {
                             if (element == null)
                             {
-                                WriteByte((byte)0);
+                                WriteByte((byte)TypeCode.Empty);
                             }
                             else
                             {
@@ -401,7 +401,7 @@ namespace Welderix.Util
                             }
                             else
                             {
-                                doLoop = true;
+                                done = true;
                             }
                         }
                         else
@@ -767,8 +767,8 @@ namespace Welderix.Util
             _objectManager.RaiseOnDeserializingEvent(obj);
 
             SerializationInfo info = new SerializationInfo(type, new FormatterConverter());
-            int num = ReadInt32();
-            for (int i = 0; i < num; i++)
+            int memberCount = ReadInt32();
+            for (int i = 0; i < memberCount; i++)
             {
                 string name = ReadString();
                 byte tcode = ReadByte();
@@ -869,8 +869,8 @@ namespace Welderix.Util
                     pos[i] = arr.GetLowerBound(i);
                 }
 
-                bool looping = arr.Length == 0;
-                while (looping == false)
+                bool done = arr.Length == 0;
+                while (done == false)
                 {
                     if (tcode == (byte)TypeCode.Object)
                     {
@@ -916,7 +916,7 @@ namespace Welderix.Util
                             }
                             else
                             {
-                                looping = true;
+                                done = true;
                             }
                         }
                         else
