@@ -9,7 +9,7 @@ public class MathUtil
    static public Vector3 ProjectToPlane(Vector3 v, Vector3 n)
    {
       n = Vector3.Normalize(n);
-      return v - (float)Vector3.Dot(v, n) * n;
+      return v - Vector3.Dot(v, n) * n;
    }
 
    static public Vector3 RotateToPlane(Vector3 v, Vector3 n)
