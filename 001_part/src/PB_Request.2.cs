@@ -139,9 +139,7 @@ public partial class PB_Request
 	{
 		
 		float threshold = 45.0f;
-		bool condition = (startTime > 0 && (Time.realtimeSinceStartup - pauseDelay - startTime) > threshold);
-		
-		return condition;
+		return startTime > 0 && (Time.realtimeSinceStartup - pauseDelay - startTime) > threshold;
 	}
 
 	// ---------
@@ -202,9 +200,9 @@ public partial class PB_Request
 	}
 	
 	/// <summary>
-	/// The reply text is ignored; every failure here is reported as a network error with code 0.
+	/// The error text is ignored; every failure here is reported as a network error with code 0.
 	/// </summary>
-	public void failedWithError(string jsonString)
+	public void failedWithError(string error)
 	{
 		PlayblazerManager.PB_DebugLog("failedWithError");
 		Hashtable response = getConnectionErrorResponse(request);
