@@ -5,7 +5,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Job 4: the player data the backend's replies fill, copied and keyed by the current login.
+// The player data the backend's replies fill, copied and keyed by the current login.
 public class BackendDataTests : IDisposable
 {
 	public BackendDataTests()

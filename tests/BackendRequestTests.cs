@@ -6,7 +6,7 @@ using System.Web;
 using UnityEngine;
 using Xunit;
 
-// Job 1: preparing a request (url and form) for each kind.
+// Preparing a request (url and form) for each kind.
 public class BackendRequestTests : IDisposable
 {
 	// Every key that some kind requires, and nothing optional but amount, device_id and gift.

@@ -4,7 +4,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Jobs 2, 3 and 5: sending through PlayblazerManager to the server stand-in, the slow-response
+// Sending through PlayblazerManager to the server stand-in, the slow-response
 // check, and the example's `send` command.
 public class BackendSendTests : IDisposable
 {
@@ -150,7 +150,7 @@ public class BackendSendTests : IDisposable
 		Assert.Null(failure);
 	}
 
-	// Job 3: 45 s since EXECUTING, less the paused time, at every check.
+	// 45 s since EXECUTING, less the paused time, at every check.
 	[Fact]
 	public void TheSlowResponseCheckLeavesOutThePausedTime()
 	{
@@ -176,7 +176,7 @@ public class BackendSendTests : IDisposable
 		Assert.True(fresh.isTakingTimeToRespond());
 	}
 
-	// Job 5: the example's `send` and `quit`.
+	// The example's `send` and `quit`.
 	[Fact]
 	public void TheExampleSendsAndQuits()
 	{
